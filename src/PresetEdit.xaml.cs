@@ -107,14 +107,15 @@ namespace WPF_fjernkontrol
         private void Btn_Up(object sender, RoutedEventArgs e)
         {
             if (SelectionList.SelectedItems.Count == 0) return;
-            // Items are taken in list order, so the topmost item moves first and the others follow
-            // it up by one slot; an item already at index 0 stays there.
+            // Items are taken in list order, so the topmost item moves first. An item moves only
+            // when the slot above is not held by a selected item, which has then stayed, so a
+            // selected block already at the top does not move.
             var selection = GetSelectionUI()
                 .ToList();
             foreach (var item in selection)
             {
                 var index = RegisterSelections.IndexOf(item);
-                if (index > 0)
+                if (index > 0 && !selection.Contains(RegisterSelections[index - 1]))
                 {
                     RegisterSelections.Remove(item);
                     RegisterSelections.Insert(index - 1, item);
@@ -129,14 +130,14 @@ namespace WPF_fjernkontrol
             // Walking bottom-up stops a lower item from being pushed back down by the item above
             // it as that item moves.
             var selection = GetSelectionUI()
-                .Reverse() // Reverse so the lowest index items are moved first
+                .Reverse() // Reverse so the highest index items are moved first
                 .ToList();
             foreach (var item in selection)
             {
                 var index = RegisterSelections.IndexOf(item);
-                // The last item stays where it is, so a selected block already at the bottom does
-                // not move.
-                if (index < RegisterSelections.Count - 1)
+                // An item moves only when the slot below is not held by a selected item, which has
+                // then stayed, so a selected block already at the bottom does not move.
+                if (index < RegisterSelections.Count - 1 && !selection.Contains(RegisterSelections[index + 1]))
                 {
                     RegisterSelections.Remove(item);
                     RegisterSelections.Insert(index + 1, item);

@@ -102,12 +102,9 @@ namespace WPF_fjernkontrol
                 setupVar.Value = val;
             }
 
-            // This assignment is always replaced by the chain below, so address lines are coloured
-            // by the same rules as other lines.
-            if (setupVar.SpecialCase == SpecialSetupVarType.Adress) communicationState = RegisterLineCommunicationState.None;
-
             // Handle the different states this register can be in (including not changed)
-            if (setupVar.Value != setupVar.OldValue) communicationState = RegisterLineCommunicationState.Waiting;
+            if (setupVar.SpecialCase == SpecialSetupVarType.Adress) communicationState = RegisterLineCommunicationState.None;
+            else if (setupVar.Value != setupVar.OldValue) communicationState = RegisterLineCommunicationState.Waiting;
             else if (setupVar.Value != setupVar.DefaultValue) communicationState = RegisterLineCommunicationState.Changed;
             else communicationState = RegisterLineCommunicationState.None;
 

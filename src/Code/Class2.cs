@@ -89,7 +89,7 @@ namespace WPF_fjernkontrol.Code
                 await DisposeAsync();
                 try
                 {
-
+                    IsBluetooth = CheckIfPortIsBluetooth(port);
                     serialPort = new(port, 9600, Parity.Even, 8, StopBits.One);
                     serialPort.WriteTimeout = 1000;
                     serialPort.ReadTimeout = 1000;
@@ -346,7 +346,7 @@ namespace WPF_fjernkontrol.Code
                 response = await SendMessageWithResponse(destination, command, data, timeout);
                 await Task.Delay(50);
                 retries--;
-                if (retries == 0)
+                if (retries == 0 && (response.Length < 3 || response[2] != 0x08))
                     throw new TimeoutException("Failed to get ACK");
             }
             return response;

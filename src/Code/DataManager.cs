@@ -69,13 +69,13 @@ namespace WPF_fjernkontrol.Code
         }
 
         /// <summary>
-        /// Each json file in the template folder becomes one Device; a file that fails to parse
-        /// shows a message and is skipped, so the result may be empty.
+        /// Each json file in the template folder but the preset file becomes one Device; a file
+        /// that fails to parse shows a message and is skipped, so the result may be empty.
         /// </summary>
         public static async Task<List<Device>> GetDevices()
         {
             List<Device> templates = new List<Device>();
-            foreach (var file in Directory.EnumerateFiles(TemplateFolder, "*.json"))
+            foreach (var file in Directory.EnumerateFiles(TemplateFolder, "*.json").Where(x => x != ParamnsFileName))
             {
                 try
                 {
