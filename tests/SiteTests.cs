@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using WPF_fjernkontrol;
 using WPF_fjernkontrol.Code;
@@ -34,6 +35,33 @@ namespace WPF_fjernkontrol.Tests
             Assert.Single(second.InfoWindow1.Setup);
             Assert.Empty(second.InfoWindow2.Setup);
             Assert.Empty(second.InfoWindow3.Setup);
+        }
+
+        [Fact]
+        public void PresetsAreReplacedByNameAndNeverNull()
+        {
+            var site = new Site();
+            site.AddPreset("LV937", new RegisterSelection { Name = "A" });
+            site.AddPreset("LV937", new RegisterSelection { Name = "B" });
+            var replacement = new RegisterSelection { Name = "A" };
+            site.AddPreset("LV937", replacement);
+            Assert.Equal(new[] { "B", "A" }, site.GetPresets("LV937").Select(x => x.Name));
+            Assert.Same(replacement, site.GetPresets("LV937").Last());
+
+            var missing = site.GetPresets("LV949");
+            Assert.Empty(missing);
+            Assert.Same(missing, site.RegisterSelectionPresets["LV949"]);
+            site.RegisterSelectionPresets["LV950"] = null;
+            var fromNull = site.GetPresets("LV950");
+            Assert.Empty(fromNull);
+            Assert.Same(fromNull, site.RegisterSelectionPresets["LV950"]);
+
+            var replacedList = new List<RegisterSelection>();
+            var newList = new List<RegisterSelection>();
+            site.SetPresets("LV937", replacedList);
+            site.SetPresets("LV951", newList);
+            Assert.Same(replacedList, site.GetPresets("LV937"));
+            Assert.Same(newList, site.GetPresets("LV951"));
         }
     }
 }
