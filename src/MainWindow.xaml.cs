@@ -142,6 +142,7 @@ namespace WPF_fjernkontrol
             var device = await new DeviceEdit { Owner = this }.EditDevice();
             if (device == null)
                 return;
+            device.GenerateInfoWindows();
             CurrentSite.Devices.Add(device);
             ShowSite();
         }
@@ -155,6 +156,7 @@ namespace WPF_fjernkontrol
             var edited = await new DeviceEdit { Owner = this }.EditDevice(device);
             if (edited == null)
                 return;
+            edited.GenerateInfoWindows();
             CurrentSite.Devices[index] = edited;
             ShowSite();
         }
