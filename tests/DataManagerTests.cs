@@ -76,6 +76,13 @@ namespace WPF_fjernkontrol.Tests
             Assert.Equal("COM7", DataManager.ReadSettings().Port);
             Assert.Equal(newSite, DataManager.OpenLastSite(""));
             Assert.True(Directory.Exists(DataManager.DeviceExportFolder));
+
+            // A last-site file without a site path must not stop the migration.
+            Directory.Move(DataManager.SiteDataFolder, Path.Combine(root, "Sites"));
+            File.WriteAllText(Path.Combine(root, "LastSite.txt"), "{}");
+            DataManager.CreateFolders();
+            Assert.True(File.Exists(newSite));
+            Assert.False(File.Exists(Path.Combine(root, "LastSite.txt")));
         }
     }
 }

@@ -33,8 +33,8 @@ namespace WPF_fjernkontrol.Code
                 }
                 else
                 {
-                    // With no preset file, a default set for LV937 is built and written so the
-                    // file exists on the next run.
+                    // With no preset file, a default set for LV937 is built and, where the folder
+                    // allows it, written so the file exists on the next run.
                     GlobalRegisterSelectionPresets = new();
                     GlobalRegisterSelectionPresets.Add("LV937", new()
                         {
@@ -42,7 +42,15 @@ namespace WPF_fjernkontrol.Code
                             new RegisterSelection {Name="Global 937(B)",Adresses = new(){2}, ShowSelection=false},
                             new RegisterSelection {Name="Global 937(C)",Adresses = new(){4}, ShowSelection=true}
                         });
-                    File.WriteAllText(ParamnsFileName, JsonConvert.SerializeObject(GlobalRegisterSelectionPresets, Formatting.Indented));
+                    try
+                    {
+                        File.WriteAllText(ParamnsFileName, JsonConvert.SerializeObject(GlobalRegisterSelectionPresets, Formatting.Indented));
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                        // A read-only program folder keeps the file from being written; the
+                        // defaults are then built again on the next run.
+                    }
                 }
                 // Every preset from the file or the defaults is marked global, which only affects
                 // display colour since IsGlobal is not serialized.
@@ -176,7 +184,8 @@ namespace WPF_fjernkontrol.Code
                     // Rewrites the stored path so a site under the old root points to the same
                     // relative place under the new root, e.g. AppData\Roaming\Sites\a.pelmevoSite
                     // becomes AppData\Roaming\<assembly>\Sites\a.pelmevoSite.
-                    var fullPath = Path.GetFullPath(lastFile.LastSite);
+                    // A file without a site path is carried over empty.
+                    var fullPath = string.IsNullOrEmpty(lastFile?.LastSite) ? "" : Path.GetFullPath(lastFile.LastSite);
                     var selectionPath = Path.GetFullPath(appDataFolder);
 
                     var newPath = fullPath.Replace(selectionPath, AppDataFolder);
