@@ -117,6 +117,12 @@ namespace WPF_fjernkontrol.Code
                 {
                     if (!serialPort.IsOpen)
                         serialPort.Open();
+                    // A port whose first open failed has no poller yet.
+                    if (!IsRunning)
+                    {
+                        IsRunning = true;
+                        RecieverTask = Task.Run(ComportPollerTask);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -360,7 +366,7 @@ namespace WPF_fjernkontrol.Code
             // Enforces at least 100 ms between the end of one transmission and the start of the
             // next.
             if (NextMessage > DateTime.Now)
-                await Task.Delay((int)(NextMessage - DateTime.Now).TotalMilliseconds);
+                await Task.Delay(Math.Max(0, (int)(NextMessage - DateTime.Now).TotalMilliseconds));
 
             data ??= new int[0];
             List<byte> message = new List<byte>()
@@ -479,22 +485,25 @@ namespace WPF_fjernkontrol.Code
             if (!tcs.Task.IsCompleted)
                 tcs.SetResult(RxBuffer.ToArray());
 
+            // Cleared before the handler runs, so a handler that throws cannot get the same frame
+            // again.
+            var frame = RxBuffer.ToArray();
+            RxBuffer.Clear();
             lock (this)
             {
-                OnDataReceived?.Invoke(RxBuffer.ToArray());
+                OnDataReceived?.Invoke(frame);
             }
-            RxBuffer.Clear();
             return false;
         }
 
-        public void CheckPort()
+        public async Task CheckPort()
         {
             if (!serialPort.IsOpen)
             {
                 try
                 {
-                    Init(serialPort.PortName);
-                    Console.Write("(Port Opened)");
+                    await Init(serialPort.PortName);
+                    Console.Write(PortOpen ? "(Port Opened)" : "(Port Closed)");
                 }
                 catch (Exception ex)
                 {
@@ -525,7 +534,9 @@ namespace WPF_fjernkontrol.Code
         /// </summary>
         internal async Task<bool> IsIdle()
         {
+            await semaphore.WaitAsync();
             RxBuffer.Clear();
+            semaphore.Release();
             tcs = new TaskCompletionSource<int[]>();
             try
             {
