@@ -51,6 +51,9 @@ namespace WPF_fjernkontrol {
         BtnPresetSettings.IsEnabled = false;
       } else {
         List<int> selection = CurrentDevice.RegisterSelection.Adresses;
+        // Read before any checkbox handler runs: with no lines yet, UpdateVisibility would force
+        // Show Selection off and write that back to the device.
+        bool showSelection = CurrentDevice.RegisterSelection.ShowSelection;
         // When every register is selected, the stored list is rebuilt from the current Setup, so
         // "all" stays complete and ordered. An empty Setup with an empty selection also counts as
         // "all".
@@ -60,12 +63,12 @@ namespace WPF_fjernkontrol {
           selection.AddRange(d.Setup.Select(x => x.RegisterId));
         }
 
-        ShowSelection.IsChecked = CurrentDevice.RegisterSelection.ShowSelection;
         // A hash set gives constant-time lookups while building one line per register.
         HashSet<int> s = selection.ToHashSet();
         foreach (SetupVar var in d.Setup) {
           RegisterLineObservable.Add(new RegisterLine(var, s.Contains(var.RegisterId)));
         }
+        ShowSelection.IsChecked = showSelection;
 
         // UpdateVisibility also writes the selection back to CurrentDevice.
         UpdateVisibility();
