@@ -38,12 +38,12 @@ namespace WPF_fjernkontrol.Code
         /// never interleave.
         /// </summary>
         SemaphoreSlim semaphore = new SemaphoreSlim(1);
-        DateTime LastPollUIsync = DateTime.MinValue;
+        DateTime NextPollTrace = DateTime.MinValue;
         /// <summary>
         /// Serializes whole request/response exchanges, since only one pending response (tcs)
         /// exists at a time.
         /// </summary>
-        SemaphoreSlim se = new SemaphoreSlim(1);
+        SemaphoreSlim exchangeSemaphore = new SemaphoreSlim(1);
         DateTime NextMessage = DateTime.MinValue;
         bool IsBluetooth;
         public Action<int[]> OnDataReceived;
@@ -139,7 +139,7 @@ namespace WPF_fjernkontrol.Code
         /// </summary>
         public async Task ComportPollerTask()
         {
-            var Timer = new Stopwatch();
+            var sinceLastRead = new Stopwatch();
             while (IsRunning)
             {
                 var more = true;
@@ -156,7 +156,7 @@ namespace WPF_fjernkontrol.Code
                                 try
                                 {
                                     await PollComport();
-                                    Timer.Restart();
+                                    sinceLastRead.Restart();
                                 }
                                 catch (Exception ex)
                                 {
@@ -168,7 +168,7 @@ namespace WPF_fjernkontrol.Code
                                 // No new bytes for at least 20 ms since the last read marks the
                                 // end of a frame; whatever is buffered is then parsed once and
                                 // discarded.
-                                if (RxBuffer.Any() && Timer.ElapsedMilliseconds >= 20)
+                                if (RxBuffer.Any() && sinceLastRead.ElapsedMilliseconds >= 20)
                                 {
                                     Debug.WriteLine($"{DateTime.Now:HH:mm:ss.fff} P: {RxBuffer.Count} / {readBytes} Remaning");
                                     while (more)
@@ -193,10 +193,10 @@ namespace WPF_fjernkontrol.Code
                 }
 
                 // Prints a dot at most every 500 ms as a liveness trace in the debug output.
-                if (LastPollUIsync < DateTime.Now)
+                if (NextPollTrace < DateTime.Now)
                 {
                     Debug.Write('.');
-                    LastPollUIsync = DateTime.Now.AddMilliseconds(500);
+                    NextPollTrace = DateTime.Now.AddMilliseconds(500);
                 }
                 await Task.Delay(10);
             }
@@ -294,7 +294,7 @@ namespace WPF_fjernkontrol.Code
         public async Task<int[]> SendMessageWithResponse(int destination, int command, int[]? data = null, TimeSpan? timeout = null)
         {
 
-            await se.WaitAsync();
+            await exchangeSemaphore.WaitAsync();
             try
             {
                 if (!PortOpen)
@@ -316,14 +316,14 @@ namespace WPF_fjernkontrol.Code
                 // Holding the lock 100 ms after each exchange keeps a gap before the next request
                 // on the line.
                 await Task.Delay(100);
-                se.Release();
+                exchangeSemaphore.Release();
             }
         }
 
         public async Task SendMessageDirect(int destination, int command, int[]? data = null)
         {
 
-            await se.WaitAsync();
+            await exchangeSemaphore.WaitAsync();
             try
             {
                 if (!PortOpen)
@@ -335,7 +335,7 @@ namespace WPF_fjernkontrol.Code
             finally
             {
                 await Task.Delay(100);
-                se.Release();
+                exchangeSemaphore.Release();
             }
         }
 
@@ -372,7 +372,7 @@ namespace WPF_fjernkontrol.Code
             List<byte> message = new List<byte>()
             {
                 (byte)destination,
-                (byte)0x80,
+                0x80,
                 (byte)command,
                 (byte)(6+data.Length)
             };
@@ -387,7 +387,7 @@ namespace WPF_fjernkontrol.Code
             }
             checksum -= 0xAA;
             message.Add(checksum);
-            message.Add((byte)0xAA);
+            message.Add(0xAA);
             // A fresh completion source is armed before sending so a reply to this request cannot
             // complete the previous one.
             tcs = new TaskCompletionSource<int[]>();
@@ -540,7 +540,7 @@ namespace WPF_fjernkontrol.Code
             tcs = new TaskCompletionSource<int[]>();
             try
             {
-                var received = await tcs.Task.WithTimeout(TimeSpan.FromSeconds(2));
+                await tcs.Task.WithTimeout(TimeSpan.FromSeconds(2));
                 return false;
             }
             catch
