@@ -10,7 +10,7 @@ namespace WPF_fjernkontrol {
   /// Interaction logic for RegisterView.xaml
   /// </summary>
   public partial class RegisterView : UserControl {
-    public ObservableCollection<RegisterLine> RegisterLineObservable = new ObservableCollection<RegisterLine>(new List<RegisterLine>());
+    public ObservableCollection<RegisterLine> RegisterLineObservable = new ObservableCollection<RegisterLine>();
     internal Device CurrentDevice;
     public MainWindow ParentWindow;
 
@@ -64,9 +64,9 @@ namespace WPF_fjernkontrol {
         }
 
         // A hash set gives constant-time lookups while building one line per register.
-        HashSet<int> s = selection.ToHashSet();
-        foreach (SetupVar var in d.Setup) {
-          RegisterLineObservable.Add(new RegisterLine(var, s.Contains(var.RegisterId)));
+        HashSet<int> selectedIds = selection.ToHashSet();
+        foreach (SetupVar setupVar in d.Setup) {
+          RegisterLineObservable.Add(new RegisterLine(setupVar, selectedIds.Contains(setupVar.RegisterId)));
         }
         ShowSelection.IsChecked = showSelection;
 
@@ -156,7 +156,7 @@ namespace WPF_fjernkontrol {
     private void ReloadPresets() {
       // The selection is captured before Items.Clear() drops it. It is restored by Name because
       // the reloaded items can be different objects.
-      WPF_fjernkontrol.Code.RegisterSelection? selected = PreSelection.SelectedItem as WPF_fjernkontrol.Code.RegisterSelection;
+      RegisterSelection? selected = PreSelection.SelectedItem as RegisterSelection;
       PreSelection.Items.Clear();
       PreSelection.Items.Add(new Label() { Content = "New Preset" });
 
@@ -169,7 +169,7 @@ namespace WPF_fjernkontrol {
         PreSelection.Items.Add(preset);
 
       if (selected != null) {
-        foreach (WPF_fjernkontrol.Code.RegisterSelection preset in PreSelection.Items.OfType<WPF_fjernkontrol.Code.RegisterSelection>()) {
+        foreach (RegisterSelection preset in PreSelection.Items.OfType<RegisterSelection>()) {
           if (preset.Name == selected.Name) {
             PreSelection.SelectedItem = preset;
             break;
@@ -183,10 +183,10 @@ namespace WPF_fjernkontrol {
     /// </summary>
     private void PreSelection_SelectionChanged(object sender, SelectionChangedEventArgs e) {
       if (PreSelection.SelectedItem != null)
-        ShowPreset(PreSelection.SelectedItem as WPF_fjernkontrol.Code.RegisterSelection);
+        ShowPreset(PreSelection.SelectedItem as RegisterSelection);
     }
 
-    private void ShowPreset(WPF_fjernkontrol.Code.RegisterSelection preset) {
+    private void ShowPreset(RegisterSelection preset) {
       if (preset == null)
         return;
       
@@ -207,7 +207,7 @@ namespace WPF_fjernkontrol {
     /// <summary>
     /// Overwrites the preset in place with the current checkboxes and Show Selection state.
     /// </summary>
-    private void UpdatePreset(WPF_fjernkontrol.Code.RegisterSelection preset) {
+    private void UpdatePreset(RegisterSelection preset) {
       if (preset == null)
         return;
       preset.ShowSelection = ShowSelection.IsChecked == true;
@@ -221,7 +221,7 @@ namespace WPF_fjernkontrol {
 
 
     private void Save_Preset(object sender, RoutedEventArgs e) {
-      WPF_fjernkontrol.Code.RegisterSelection selected = PreSelection.SelectedItem as WPF_fjernkontrol.Code.RegisterSelection;
+      RegisterSelection selected = PreSelection.SelectedItem as RegisterSelection;
       // No RegisterSelection selected means "New Preset", so a name is asked for. An empty name or
       // Cancel aborts.
       if (selected == null) {
@@ -230,7 +230,7 @@ namespace WPF_fjernkontrol {
           return;
         // The device selection is refreshed first because the new preset is copied from it.
         SaveChanges();
-        WPF_fjernkontrol.Code.RegisterSelection newpreset = new WPF_fjernkontrol.Code.RegisterSelection(CurrentDevice.RegisterSelection);
+        RegisterSelection newpreset = new RegisterSelection(CurrentDevice.RegisterSelection);
         newpreset.Name = input;
         ParentWindow.CurrentSite.AddPreset(this.CurrentDevice.Type, newpreset);
         ReloadPresets();
@@ -238,7 +238,7 @@ namespace WPF_fjernkontrol {
         this.PreSelection.SelectedItem = newpreset;
       }
       else {
-        UpdatePreset((WPF_fjernkontrol.Code.RegisterSelection)PreSelection.SelectedItem);
+        UpdatePreset(selected);
         SaveChanges();
       }
     }
@@ -246,15 +246,15 @@ namespace WPF_fjernkontrol {
     private void Edit_Preset(object sender, RoutedEventArgs e) {
       // Only site presets are passed to the editor. The edited list replaces them even if the
       // dialog was cancelled.
-      List<WPF_fjernkontrol.Code.RegisterSelection> selecteds = ParentWindow.CurrentSite.GetPresets(CurrentDevice.Type);
-      PresetEdit wnd = new PresetEdit(selecteds);
+      List<RegisterSelection> sitePresets = ParentWindow.CurrentSite.GetPresets(CurrentDevice.Type);
+      PresetEdit wnd = new PresetEdit(sitePresets);
       wnd.ShowDialog();
       ParentWindow.CurrentSite.SetPresets(this.CurrentDevice.Type, wnd.GetRegisters());
       ReloadPresets();
     }
 
     private void Delete_Preset(object sender, RoutedEventArgs e) {
-      WPF_fjernkontrol.Code.RegisterSelection selected = PreSelection.SelectedItem as WPF_fjernkontrol.Code.RegisterSelection;
+      RegisterSelection selected = PreSelection.SelectedItem as RegisterSelection;
 
       if (selected != null) {
         // Only an explicit No aborts.
