@@ -27,9 +27,9 @@ namespace WPF_fjernkontrol.Code
             // the file are not seen until restart.
             if (GlobalRegisterSelectionPresets == null)
             {
-                if (File.Exists(ParamnsFileName))
+                if (File.Exists(PresetsFileName))
                 {
-                    GlobalRegisterSelectionPresets = JsonConvert.DeserializeObject<Dictionary<string, List<RegisterSelection>>>(File.ReadAllText(ParamnsFileName));
+                    GlobalRegisterSelectionPresets = JsonConvert.DeserializeObject<Dictionary<string, List<RegisterSelection>>>(File.ReadAllText(PresetsFileName));
                 }
                 else
                 {
@@ -44,7 +44,7 @@ namespace WPF_fjernkontrol.Code
                         });
                     try
                     {
-                        File.WriteAllText(ParamnsFileName, JsonConvert.SerializeObject(GlobalRegisterSelectionPresets, Formatting.Indented));
+                        File.WriteAllText(PresetsFileName, JsonConvert.SerializeObject(GlobalRegisterSelectionPresets, Formatting.Indented));
                     }
                     catch (UnauthorizedAccessException)
                     {
@@ -83,7 +83,7 @@ namespace WPF_fjernkontrol.Code
         public static async Task<List<Device>> GetDevices()
         {
             List<Device> templates = new List<Device>();
-            foreach (var file in Directory.EnumerateFiles(TemplateFolder, "*.json").Where(x => x != ParamnsFileName))
+            foreach (var file in Directory.EnumerateFiles(TemplateFolder, "*.json").Where(x => x != PresetsFileName))
             {
                 try
                 {
@@ -131,7 +131,7 @@ namespace WPF_fjernkontrol.Code
         /// preset default write goes here too.
         /// </summary>
         public static string TemplateFolder { get; } = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)!, "Json");
-        public static string ParamnsFileName { get; } = Path.Combine(TemplateFolder, "Params.json");
+        public static string PresetsFileName { get; } = Path.Combine(TemplateFolder, "Params.json");
 
         public static string AdressTranslationFileName { get; } = Path.Combine(AppDataFolder, "AdressTranslations.txt");
 
@@ -186,9 +186,9 @@ namespace WPF_fjernkontrol.Code
                     // becomes AppData\Roaming\<assembly>\Sites\a.pelmevoSite.
                     // A file without a site path is carried over empty.
                     var fullPath = string.IsNullOrEmpty(lastFile?.LastSite) ? "" : Path.GetFullPath(lastFile.LastSite);
-                    var selectionPath = Path.GetFullPath(appDataFolder);
+                    var oldRootPath = Path.GetFullPath(appDataFolder);
 
-                    var newPath = fullPath.Replace(selectionPath, AppDataFolder);
+                    var newPath = fullPath.Replace(oldRootPath, AppDataFolder);
 
                     UpdateLastSite(newPath);
                     // Deleted only after the new file is written, so a failure above leaves the
