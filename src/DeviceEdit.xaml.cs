@@ -77,7 +77,7 @@ namespace WPF_fjernkontrol
             return null;
         }
 
-        private void button_Click(object sender, RoutedEventArgs e)
+        private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             success = false;
             DeviceToEdit = null;
