@@ -101,7 +101,6 @@ namespace WPF_fjernkontrol
                     register.IsSelected = true;
                 }
             }
-            ;
         }
 
         private void Btn_Up(object sender, RoutedEventArgs e)

@@ -62,7 +62,7 @@ namespace WPF_fjernkontrol {
             }
             // Written after the devices are added, so the file holds the whole demo site. Any
             // earlier file of that name is overwritten.
-            File.WriteAllText($"Site-Demo.txt", JsonConvert.SerializeObject(this, Formatting.Indented));
+            File.WriteAllText("Site-Demo.txt", JsonConvert.SerializeObject(this, Formatting.Indented));
             return this;
         }
 
@@ -162,7 +162,7 @@ namespace WPF_fjernkontrol {
             GenerateInfoWindows();
             // Each call overwrites the same file in the working folder, so only the last device
             // made is kept there.
-            File.WriteAllText($"Device-Demo.txt", JsonConvert.SerializeObject(this, Formatting.Indented));
+            File.WriteAllText("Device-Demo.txt", JsonConvert.SerializeObject(this, Formatting.Indented));
             return this;
         }
         /// <summary>
