@@ -228,7 +228,7 @@ namespace WPF_fjernkontrol
             Clipboard.SetText(JsonConvert.SerializeObject(selection, Formatting.Indented));
 
             // Export button saves a file.
-            Microsoft.Win32.SaveFileDialog dialog = new()
+            SaveFileDialog dialog = new()
             {
                 Filter = DataManager.ParamFileName,
                 FileName = $"RegisterExport_{DateTime.Now:yyyyMMdd_HHmm}",
