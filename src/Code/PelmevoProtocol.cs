@@ -352,9 +352,9 @@ namespace WPF_fjernkontrol.Code
                 response = await SendMessageWithResponse(destination, command, data, timeout);
                 await Task.Delay(50);
                 retries--;
-                if (retries == 0 && (response.Length < 3 || response[2] != 0x08))
-                    throw new TimeoutException("Failed to get ACK");
             }
+            if (response.Length < 3 || response[2] != 0x08)
+                throw new TimeoutException("Failed to get ACK");
             return response;
         }
 
